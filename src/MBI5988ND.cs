@@ -10,7 +10,6 @@ using Nova.DMLayer.Object.Led;
 using Nova.DMLayer.Object.ScanBoard;
 using Nova.PDLayer.Plugins.ChipCommon;
 using Nova.PDLayer.Plugins.ChipCommon.Abstracts;
-using Nova.PDLayer.Plugins.ChipCommonUI.UserControls;
 using Nova.SampleFrameWork.UI.Wpf.Common;
 using Nova.SILayer.HardwareWrapper;
 using PDLayer.Bin;
