@@ -23,11 +23,11 @@ namespace DecodeChip_MBI5988ND
     public class MBI5988ND : DecodeChip_CapabilityBase, ICommunication2, IConvertChipReadDataFromScanBoard
     {
         /// <summary>
-        /// The default table is replaced whenever UpdateCabaplity runs.
+        /// The default table is replaced whenever UpdateCapability runs.
         /// </summary>
         string ramTable = "02033330111111111111111111111111111111330333301111111111111111111111111111113046708";
 
-        #region Mbi5988 Cabaplity Params
+        #region Mbi5988 Capability Params
         private readonly ReceiverCard receiver = CommonConstValue.Instance.ReceiverCardInstance;
 
         private int ghostEliminationEnhance = 0;
@@ -101,7 +101,7 @@ namespace DecodeChip_MBI5988ND
                     // Updating the option properties writes back into Reg1 and Reg2. The equality
                     // checks in the option setters and in Reg1 stop this from looping.
                     this.UpdateNormalUI();
-                    this.UpdateCabaplity();
+                    this.UpdateCapability();
                 }
             }
         }
@@ -118,7 +118,7 @@ namespace DecodeChip_MBI5988ND
                 this.reg2 = value;
                 this.RaisePropertyChanged("Reg2");
                 this.UpdateNormalUI();
-                this.UpdateCabaplity();
+                this.UpdateCapability();
             }
         }
         private int reg3 = 0x00;
@@ -129,7 +129,7 @@ namespace DecodeChip_MBI5988ND
             {
                 this.reg3 = value;
                 this.RaisePropertyChanged("Reg3");
-                this.UpdateCabaplity();
+                this.UpdateCapability();
             }
         }
         private int reg4 = 0x50;
@@ -140,7 +140,7 @@ namespace DecodeChip_MBI5988ND
             {
                 this.reg4 = value;
                 this.RaisePropertyChanged("Reg4");
-                this.UpdateCabaplity();
+                this.UpdateCapability();
             }
         }
         /// <summary>
@@ -241,7 +241,7 @@ namespace DecodeChip_MBI5988ND
         /// Reg4, Reg3, Reg4, Reg3, each written most significant bit first. Every register setter
         /// calls this, so the table always reflects the current register values.
         /// </summary>
-        private void UpdateCabaplity()
+        private void UpdateCapability()
         {
             var R1 = this.Reg1;
             var R2 = this.Reg2;
@@ -334,7 +334,7 @@ namespace DecodeChip_MBI5988ND
 
 
             // The result replaces ramTable, which GetDecodeRamTable then edits further. For that
-            // reason UpdateCabaplity has to run before ProcessArray.
+            // reason UpdateCapability has to run before ProcessArray.
             this.ramTable = dataSow.DecodeScanboardData(list);             
         }
 
@@ -353,7 +353,7 @@ namespace DecodeChip_MBI5988ND
 
             // Called here as well so the table is rebuilt from the current registers even if no
             // setter has run since the last change.
-            this.UpdateCabaplity();
+            this.UpdateCapability();
                 
             // Fixed timing settings are applied to the shared receiver card on every call. Because
             // they are global, they overwrite whatever another chip set before.
@@ -398,6 +398,6 @@ namespace DecodeChip_MBI5988ND
             }
             return ramtable;
         }
-        #endregion Mbi5988 Cabaplity Params      
+        #endregion Mbi5988 Capability Params      
     }
 }
