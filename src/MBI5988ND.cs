@@ -150,7 +150,7 @@ namespace DecodeChip_MBI5988ND
         /// </summary>
         public List<TSource> GetPackages<TSource>()
         {
-            byte[] Addr200Data = new byte[] 
+            byte[] Addr18EData = new byte[] 
             { 
                 (byte)this.Reg1, (byte)this.Reg3, (byte)this.Reg4 
             };
@@ -159,7 +159,7 @@ namespace DecodeChip_MBI5988ND
             // The high nibble is 0x5 when repeat decode is enabled and the low nibble is the IC
             // serial number. For example, serial 3 gives 0x53. A serial number above 15 would
             // spill into the high nibble.
-            byte[] AddrC0Data = new byte[]
+            byte[] AddrD9Data = new byte[]
             {
                  (byte)(((byte)0x00).SetBitsValue(7,4,(byte)(this.RepeateDecodeEn > 0 ? 0x5 : 0))
                 .SetBitsValue(3,0,(byte)this.ICSerialNumber))
@@ -171,7 +171,7 @@ namespace DecodeChip_MBI5988ND
                 packages.Add((TSource)(object)GetPackage<PackageRequest>(new PackageRequest()
                 {
                     TagAddr = 0xA0,
-                    DataFour = Addr200Data,
+                    DataFour = Addr18EData,
                     Offset = 0x18E,
                     SleepTime = 0
                 }));
@@ -185,7 +185,7 @@ namespace DecodeChip_MBI5988ND
                 packages.Add((TSource)(object)GetPackage<PackageRequest>(new PackageRequest()
                 {
                     TagAddr = 0xA0,
-                    DataFour = AddrC0Data,
+                    DataFour = AddrD9Data,
                     Offset = 0xD9,
                     SleepTime = 0
                 }));
@@ -195,9 +195,9 @@ namespace DecodeChip_MBI5988ND
 
             else if (typeof(TSource) == typeof(Block))
             {
-                packages.Add((TSource)(object)GetPackage<Block>(SendPackage.GetBlock(Addr200Data, 0x0200018E, 0, 0, 0)));
+                packages.Add((TSource)(object)GetPackage<Block>(SendPackage.GetBlock(Addr18EData, 0x0200018E, 0, 0, 0)));
                 packages.Add((TSource)(object)GetPackage<Block>(SendPackage.GetBlock(Addr060Data, 0x02000060, 0, 0, 0)));
-                packages.Add((TSource)(object)GetPackage<Block>(SendPackage.GetBlock(AddrC0Data, 0x020000D9, 0, 0, 0)));
+                packages.Add((TSource)(object)GetPackage<Block>(SendPackage.GetBlock(AddrD9Data, 0x020000D9, 0, 0, 0)));
 
             }
             return packages;
@@ -248,7 +248,7 @@ namespace DecodeChip_MBI5988ND
             var R3 = this.Reg3;
             var R4 = this.Reg4;
             
-            byte[] dataSow = new byte[] {0x00, 0x02, 0x00, 0x03, 0x03, 0x03, 0x03, 0x00, 0x01, 0x01, 0x01, 0x01,
+            byte[] baseTable = new byte[] {0x00, 0x02, 0x00, 0x03, 0x03, 0x03, 0x03, 0x00, 0x01, 0x01, 0x01, 0x01,
                                                  0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 
                                                  0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01,
                                                  0x01, 0x01, 0x03, 0x03, 0x00, 0x03, 0x03, 0x03, 0x03, 0x00, 0x01, 0x01,
@@ -335,7 +335,7 @@ namespace DecodeChip_MBI5988ND
 
             // The result replaces ramTable, which GetDecodeRamTable then edits further. For that
             // reason UpdateCapability has to run before ProcessArray.
-            this.ramTable = dataSow.DecodeScanboardData(list);             
+            this.ramTable = baseTable.DecodeScanboardData(list);             
         }
 
         public override byte[] GetDecodeRamTable(byte[] ramtable = null, bool issmart = false)
@@ -366,14 +366,14 @@ namespace DecodeChip_MBI5988ND
             // When RepeateDecodeEn is on, the IC serial number selects the mode; otherwise it
             // comes from the first module's scan type divided by 16, so a scan type of 32 gives
             // mode 2. This reads ModuleInfos[0] and needs at least one module.
-            int repacteammode = RepeateDecodeEn > 0 ? this.ICSerialNumber : (int)receiver.ConstData.CabinetConstructionInfo.ModuleInfos[0].ScanType / 16;
+            int repeatMode = RepeateDecodeEn > 0 ? this.ICSerialNumber : (int)receiver.ConstData.CabinetConstructionInfo.ModuleInfos[0].ScanType / 16;
             // Two edits are applied to the character table, one for each half. Mode 1 uses the
             // fixed pairs (7,24) and (45,62) with value 1. Any other mode uses (23,8) and (61,46)
             // with the value mode minus 2, so mode 4 gives 2.
             var valueList = new List<Tuple<int, int, int>>()
             {
-                repacteammode == 1 ? new Tuple<int, int, int>(7 , 24,1) : new Tuple<int, int, int>(23,8, repacteammode - 2),
-                repacteammode == 1 ? new Tuple<int, int, int>(45, 62,1) : new Tuple<int, int, int>(61,46, repacteammode - 2),              
+                repeatMode == 1 ? new Tuple<int, int, int>(7 , 24,1) : new Tuple<int, int, int>(23,8, repeatMode - 2),
+                repeatMode == 1 ? new Tuple<int, int, int>(45, 62,1) : new Tuple<int, int, int>(61,46, repeatMode - 2),              
             };
             LogHelper.WriteLog(new MsgInfo() { Caption = "Mbi5988ram表计算", Content = string.Format("{0}{1}{2}", valueList[0].Item1, valueList[0].Item2, valueList[0].Item3), ErrLevel = ErrLevel.Info });
             LogHelper.WriteLog(new MsgInfo() { Caption = "Mbi5988ram表计算", Content = string.Format("{0}{1}{2}", valueList[1].Item1, valueList[1].Item2, valueList[1].Item3), ErrLevel = ErrLevel.Info });
@@ -382,10 +382,10 @@ namespace DecodeChip_MBI5988ND
             receiver.ConstData.DecodeParamCBB.DecodeRamTableC = (char[])ramtabledef.Clone();
             //奇数情况 需要给扫描开关表做对齐
             receiver.ConstData.DecodeParamCBB.ScanSwitchBaseAddr = (uint)(ramtabledef.Length % 2 == 0 ? ramtabledef.Length : ramtabledef.Length + 1);
-            var lengthcorrct = receiver.ConstData.DecodeParamCBB.DecodeRamTableA == null ? 0 : receiver.ConstData.DecodeParamCBB.DecodeRamTableA.Length;
+            var tableALength = receiver.ConstData.DecodeParamCBB.DecodeRamTableA == null ? 0 : receiver.ConstData.DecodeParamCBB.DecodeRamTableA.Length;
             // Same even alignment, but counted after both this table and DecodeRamTableA. A null
             // table A counts as zero length.
-            receiver.ConstData.DecodeParamCBB.FirstScanSwitchBaseAddr = (uint)((ramtabledef.Length + lengthcorrct) % 2 == 0 ? ramtabledef.Length + lengthcorrct : ramtabledef.Length + lengthcorrct + 1);
+            receiver.ConstData.DecodeParamCBB.FirstScanSwitchBaseAddr = (uint)((ramtabledef.Length + tableALength) % 2 == 0 ? ramtabledef.Length + tableALength : ramtabledef.Length + tableALength + 1);
             // The merged table is returned only when a non-empty buffer is passed in. Otherwise
             // the argument is returned as given, which may be null, and the results are left only
             // in DecodeParamCBB.
