@@ -161,8 +161,8 @@ namespace DecodeChip_MBI5988ND
             // spill into the high nibble.
             byte[] AddrD9Data = new byte[]
             {
-                 (byte)(((byte)0x00).SetBitsValue(7,4,(byte)(this.RepeateDecodeEn > 0 ? 0x5 : 0))
-                .SetBitsValue(3,0,(byte)this.ICSerialNumber))
+                 ((byte)0x00).SetBitsValue(7,4,(byte)(this.RepeateDecodeEn > 0 ? 0x5 : 0))
+                .SetBitsValue(3,0,(byte)this.ICSerialNumber)
             };
 
             var packages = new List<TSource>();
@@ -232,7 +232,7 @@ namespace DecodeChip_MBI5988ND
         {                   
             GhostEliminationEnhance = ((byte)this.Reg1).GetBitsValue(6, 6);
             // Inverse of the GhostEliminationLevel setter. Field 5 gives level 3.
-            GhostEliminationLevel = (byte)(8 - ((byte)this.Reg1).GetBitsValue(3, 1));
+            GhostEliminationLevel = 8 - ((byte)this.Reg1).GetBitsValue(3, 1);
             Overheating = ((byte)this.Reg2).GetBitsValue(7, 7);
         }
         /// <summary>
